@@ -149,7 +149,7 @@ namespace CommonAPI
             Byte[] buffer = System.Text.Encoding.Default.GetBytes(str);
             for (int i = 0; i < buffer.Length; i++)
             {
-                sb.Append(Convert.ToString(buffer[i], 16));
+                sb.Append(Convert.ToString(buffer[i], 16).PadLeft(2, '0'));
             }
             return sb.ToString().ToUpper();
         }    
@@ -272,6 +272,9 @@ namespace CommonAPI
 
         public static void AddLabel(Form form, int x, int y, int w = 400, int h = 100)
         {
+            Label label = new Label();
+            label.SetBounds(x, y, w, h);
+            form.Controls.Add(label);
         }
 
         public static bool XmlSetAttrValue(string sPath, string sNodeName, string sAttrName, string sValueName, string sAttrValue)
