@@ -37,7 +37,7 @@ namespace CommonAPI
         public const int Default_Label_Pos_Y		= 100;
 
         [DllImport("user32.dll")]
-        private static extern IntPtr FindWindowEx(int hwnd2, int hWnd2, string lpsz1, string lpsz2);
+        private static extern IntPtr FindWindowEx(int hwndParent, int hwndChildAfter, string lpszClass, string lpszWindow);
 
         [DllImport("user32.dll")]
         private static extern int GetWindowLong(IntPtr hwnd, int nIndex);
