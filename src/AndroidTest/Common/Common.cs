@@ -85,15 +85,15 @@ namespace CommonAPI
 
         public static void WriteLogFile(string sPath,string sSection, string sType, string sText)
         {
-            bool createdNew = true;
+            bool initiallyOwned = true;
             bool hasHandle = false;
-            bool isMutexAbandon = false;
+            bool isMutexAcquired = false;
             Mutex mt = null;
             try
             {
-                mt = new Mutex(createdNew, @"Global\iMT_12BB6B8E-7CE6-4351-AA12-8560A7918F5F", out hasHandle);
+                mt = new Mutex(initiallyOwned, @"Global\iMT_12BB6B8E-7CE6-4351-AA12-8560A7918F5F", out hasHandle);
                 if (!hasHandle)
-                    isMutexAbandon = mt.WaitOne(100);
+                    isMutexAcquired = mt.WaitOne(100);
                 string data = string.Format("[{0}][{1}][{2}][{3}]\r\n",
                                             DateTime.Now.ToString(),
                                             sSection,
@@ -112,7 +112,7 @@ namespace CommonAPI
             {
                 if (mt != null)
                 {
-                    if (hasHandle | isMutexAbandon)
+                    if (hasHandle | isMutexAcquired)
                         mt.ReleaseMutex();
                 }
             }
