@@ -176,29 +176,29 @@ namespace CommonAPI
         public static void SetVolume(float vol, int channel = 2)
         {
             uint newVolume = (uint)(ushort.MaxValue*vol);
-            uint vols = 0;
-            uint dest = 0;
+            uint L = 0;
+            uint R = 0;
             uint currentVolume = 0;
 
             waveOutGetVolume(IntPtr.Zero, out currentVolume);
 
             if (channel == 0)
             {
-                vols = newVolume;
-                dest = (currentVolume >> 16) & 0xffff;
+                L = newVolume;
+                R = (currentVolume >> 16) & 0xffff;
             }
             else if (channel == 1)
             {
-                vols = currentVolume & 0xffff;
-                dest = newVolume;
+                L = currentVolume & 0xffff;
+                R = newVolume;
             }
             else
             {
-                vols = newVolume;
-                dest = newVolume;
+                L = newVolume;
+                R = newVolume;
             }
 
-            currentVolume = vols | (dest << 16);
+            currentVolume = L | (R << 16);
             waveOutSetVolume(IntPtr.Zero, currentVolume);
         }
 
